@@ -1,0 +1,59 @@
+// Stand-in for BepInEx, the game's plugin loader, which can't be had here: the plugin attributes,
+// BaseUnityPlugin and a log source that writes each line to the console.
+using System;
+using System.Reflection;
+using BepInEx.Logging;
+using UnityEngine;
+
+namespace BepInEx
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class BepInPlugin : Attribute
+    {
+        public BepInPlugin(string GUID, string Name, string Version)
+        {
+            this.GUID = GUID;
+            this.Name = Name;
+            this.Version = Version;
+        }
+
+        public string GUID { get; }
+        public string Name { get; }
+        public string Version { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class BepInDependency : Attribute
+    {
+        public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
+
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags)
+        {
+            this.DependencyGUID = DependencyGUID;
+            this.Flags = Flags;
+        }
+
+        public string DependencyGUID { get; }
+        public DependencyFlags Flags { get; }
+    }
+
+    public class BaseUnityPlugin : MonoBehaviour
+    {
+        protected BaseUnityPlugin() => Logger = new ManualLogSource(GetType().GetCustomAttribute<BepInPlugin>().Name);
+
+        protected ManualLogSource Logger { get; }
+    }
+}
+
+namespace BepInEx.Logging
+{
+    public class ManualLogSource
+    {
+        private readonly string _sourceName;
+
+        public ManualLogSource(string sourceName) => _sourceName = sourceName;
+
+        public void LogInfo(object data) => Console.WriteLine($"[Info   :{_sourceName}] {data}");
+        public void LogWarning(object data) => Console.WriteLine($"[Warning:{_sourceName}] {data}");
+    }
+}
