@@ -26,14 +26,16 @@ public class CamcorderTests(Host host)
 
         Assert.Equal(["FogQuad(Clone)", "FogSphere(Clone)", "WindQuad(Clone)"], Overlays(host.Carried));
         Assert.All(camera.GetComponentsInChildren<VideoCameraQuad>(true), quad => Assert.Equal((26, camera), (quad.gameObject.layer, quad.cam)));
-        Assert.Equal(["FogQuad(Clone)", "FogSphere(Clone)", "WindQuad(Clone)", "AntiSVFX(Clone)"], host.PrefabOverlaysBeforeStorm);
+        Assert.Equal(["FogQuad(Clone)", "FogSphere(Clone)", "WindQuad(Clone)"], host.PrefabOverlaysBeforeStorm.Take(3));
     }
 
     [Fact]
     public void OverlaysComeWhenTheirQuadsStartAndOnlyTheRainStormBringsRain()
     {
         Assert.True(host.Count("Can't find any rain quad.") > 0);
-        Assert.Equal(["FogQuad(Clone)", "FogSphere(Clone)", "WindQuad(Clone)", "AntiSVFX(Clone)", "RainStormQuad(Clone)"], Overlays(host.Camcorder));
+        Assert.Equal(["FogQuad(Clone)", "FogSphere(Clone)", "WindQuad(Clone)", "AntiSVFX(Clone)"], host.PrefabOverlaysBeforeStorm);
+        Assert.Equal([.. host.PrefabOverlaysBeforeStorm, "RainStormQuad(Clone)"], host.PrefabOverlaysAfterStorm);
+        Assert.Equal(host.PrefabOverlaysAfterStorm, Overlays(host.Camcorder));
         var camera = host.Camcorder.GetComponent<VideoCamera>().m_camera;
         Assert.All(camera.GetComponentsInChildren<VideoCameraQuad>(true), quad => Assert.Equal((26, camera), (quad.gameObject.layer, quad.cam)));
         Assert.Empty(camera.GetComponentsInChildren<CameraQuad>(true));

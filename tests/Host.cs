@@ -25,7 +25,7 @@ public sealed class Host
 
     private readonly StringWriter _log = new();
     public readonly GameObject Carried, Camcorder, TV, Tape;
-    public readonly string[] PrefabOverlaysBeforeStorm;
+    public readonly string[] PrefabOverlaysBeforeStorm, PrefabOverlaysAfterStorm;
 
     public Host()
     {
@@ -40,6 +40,7 @@ public sealed class Host
         PrefabOverlaysBeforeStorm = Overlays(Prefab("CamcorderItem"));
         HostWorld.LoadRainStorm();
         HostWorld.Step();
+        PrefabOverlaysAfterStorm = Overlays(Prefab("CamcorderItem"));
         Camcorder = Spawn("CamcorderItem");
         TV = Spawn("TVSet");
         Tape = Spawn("TapeRecording");
