@@ -51,14 +51,14 @@ public static class HostWorld
         antiSVFX.SetActive(false);
         gui.antiSVFX = antiSVFX.AddComponent<ScreenVFX>();
         gui.antiSVFX.renderer = antiSVFX.GetComponent<Renderer>();
-        SceneManager.Loaded("Level");
+        SceneManager.Loaded();
     }
 
     // A later level whose WindChillZone is the rain storm.
     public static void LoadRainStorm()
     {
         Zone("RainStorm");
-        SceneManager.Loaded("RainStorm");
+        SceneManager.Loaded();
     }
 
     public static void Step(int frames = 1)

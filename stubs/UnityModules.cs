@@ -21,10 +21,7 @@ namespace TMPro
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name;
-    }
+    public struct Scene { }
 
     public enum LoadSceneMode { Single, Additive }
 
@@ -32,7 +29,7 @@ namespace UnityEngine.SceneManagement
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-        internal static void Loaded(string name) => sceneLoaded?.Invoke(new Scene { name = name }, LoadSceneMode.Additive);
+        internal static void Loaded() => sceneLoaded?.Invoke(new Scene(), LoadSceneMode.Additive);
     }
 }
 
