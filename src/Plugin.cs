@@ -733,7 +733,7 @@ public class Plugin : BaseUnityPlugin
                 .GetOrAddComponent<Behaviour.FindMeBlipsController>();
         findMeM.RendererToLightUp = findMeM.transform.parent.GetComponent<Renderer>();
         findMeM.lightToCheck = findMeM.GetComponent<Light>();
-        findMeM.intensityAdjustments = CalculateIntensityAdjustments(glow.RendererToLightUp.material);
+        findMeM.intensityAdjustments = CalculateIntensityAdjustments(findMeM.RendererToLightUp.material);
 
 
         var UIRoot = vcamComponent.transform.GetChild(4);

@@ -5,6 +5,7 @@ using Evaisa.PeakThings;
 using Evaisa.PeakThings.MonoBehaviours;
 using PeakThingsCameraMaterialPatch;
 using PeakThingsCameraMaterialPatch.Behaviour;
+using PEAKLib.Core;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -32,6 +33,8 @@ public sealed class Host
         Console.SetOut(_log);
         HostWorld.StartGame();
         HostWorld.LoadPlugin<PeakThings>();
+        // The plug-in's find-me bulb is grey, unlike its other bulbs, so each bulb's glow comes from its own colour.
+        BundleLoader.OnBundleLoaded += bundle => bundle.LoadAsset<Material>("NewCameraFindMe.mat")?.SetColor(Shader.PropertyToID("_BaseColor"), Grey);
         HostWorld.LoadPlugin<Plugin>();
         HostWorld.Step();
         Carried = Spawn("CamcorderItem");

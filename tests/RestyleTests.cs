@@ -74,6 +74,7 @@ public class RestyleTests(Host host)
         var findMe = video.findMeLight.GetComponent<FindMeBlipsController>();
         Assert.Same(video.findMeLight, findMe.lightToCheck);
         Assert.Same(video.findMeLight.transform.parent.GetComponent<Renderer>(), findMe.RendererToLightUp);
+        Assert.Equal(1.134f, findMe.intensityAdjustments, 0.001f);
     }
 
     [Fact]
