@@ -72,7 +72,7 @@ public class Plugin : BaseUnityPlugin
         Log.LogInfo($"Plugin {Name} is loaded!");
     }
 
-    private void UpdateLayers(Scene arg0, LoadSceneMode arg1)
+    private void UpdateLayers(Scene scene, LoadSceneMode mode)
     {
         // FindObjectsOfTypeAll also returns renderer data assets that are not in a scene, so the
         // asset objects themselves get their masks changed.
@@ -152,31 +152,31 @@ public class Plugin : BaseUnityPlugin
         }
     }
 
-    private void LoadCameraFixMaterials(PeakBundle obj)
+    private void LoadCameraFixMaterials(PeakBundle bundle)
     {
-        _newCameraMaterialList.Add("Mat.3", LoadMaterial(obj, "NewCameraBody.mat"));
-        _newCameraMaterialList.Add("Mat.2", LoadMaterial(obj, "NewCameraFrame.mat"));
-        _newCameraMaterialList.Add("Mat.5", LoadMaterial(obj, "NewCameraRecord.mat"));
-        _newCameraMaterialList.Add("Mat", LoadMaterial(obj, "NewCameraLens.mat"));
-        _newCameraMaterialList.Add("Mat.4", LoadMaterial(obj, "NewCameraFlash.mat"));
-        _newCameraMaterialList.Add("FindMeLight", LoadMaterial(obj, "NewCameraFindMe.mat"));
-        _newCameraMaterialList.Add("_ScreenMat", LoadMaterial(obj, "NewCameraViewfinder.mat"));
+        _newCameraMaterialList.Add("Mat.3", LoadMaterial(bundle, "NewCameraBody.mat"));
+        _newCameraMaterialList.Add("Mat.2", LoadMaterial(bundle, "NewCameraFrame.mat"));
+        _newCameraMaterialList.Add("Mat.5", LoadMaterial(bundle, "NewCameraRecord.mat"));
+        _newCameraMaterialList.Add("Mat", LoadMaterial(bundle, "NewCameraLens.mat"));
+        _newCameraMaterialList.Add("Mat.4", LoadMaterial(bundle, "NewCameraFlash.mat"));
+        _newCameraMaterialList.Add("FindMeLight", LoadMaterial(bundle, "NewCameraFindMe.mat"));
+        _newCameraMaterialList.Add("_ScreenMat", LoadMaterial(bundle, "NewCameraViewfinder.mat"));
 
-        _newCameraMaterialList.Add("TV_Body", LoadMaterial(obj, "NewTVBody.mat"));
-        _newCameraMaterialList.Add("Pillow1", LoadMaterial(obj, "NewPillow1.mat"));
-        _newCameraMaterialList.Add("Pillow2", LoadMaterial(obj, "NewPillow2.mat"));
-        _newCameraMaterialList.Add("Pillow3", LoadMaterial(obj, "NewPillow3.mat"));
-        _newCameraMaterialList.Add("Pillow4", LoadMaterial(obj, "NewPillow4.mat"));
-        _newCameraMaterialList.Add("Box", LoadMaterial(obj, "NewBox.mat"));
+        _newCameraMaterialList.Add("TV_Body", LoadMaterial(bundle, "NewTVBody.mat"));
+        _newCameraMaterialList.Add("Pillow1", LoadMaterial(bundle, "NewPillow1.mat"));
+        _newCameraMaterialList.Add("Pillow2", LoadMaterial(bundle, "NewPillow2.mat"));
+        _newCameraMaterialList.Add("Pillow3", LoadMaterial(bundle, "NewPillow3.mat"));
+        _newCameraMaterialList.Add("Pillow4", LoadMaterial(bundle, "NewPillow4.mat"));
+        _newCameraMaterialList.Add("Box", LoadMaterial(bundle, "NewBox.mat"));
 
-        _newCameraMaterialList.Add("Tape", LoadMaterial(obj, "NewTape.mat"));
+        _newCameraMaterialList.Add("Tape", LoadMaterial(bundle, "NewTape.mat"));
         // Two names map to the same asset, and each use is instantiated separately.
-        _newCameraMaterialList.Add("Material.001", LoadMaterial(obj, "NewTape.mat"));
-        _newCameraMaterialList.Add("decal", LoadMaterial(obj, "NewTapeDecal.mat"));
-        _newCameraMaterialList.Add("hamisdecal", LoadMaterial(obj, "NewTapeHamisDecal.mat"));
+        _newCameraMaterialList.Add("Material.001", LoadMaterial(bundle, "NewTape.mat"));
+        _newCameraMaterialList.Add("decal", LoadMaterial(bundle, "NewTapeDecal.mat"));
+        _newCameraMaterialList.Add("hamisdecal", LoadMaterial(bundle, "NewTapeHamisDecal.mat"));
 
         // Kept out of the dictionary so no mesh material name can ever match it.
-        UIMaterial = LoadMaterial(obj, "NewUI.mat");
+        UIMaterial = LoadMaterial(bundle, "NewUI.mat");
         Log.LogInfo($"Loaded {_newCameraMaterialList.Count} materials.");
 
         // Defensive in case the bundle loaded after the patch
