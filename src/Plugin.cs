@@ -471,10 +471,10 @@ public class Plugin : BaseUnityPlugin
     {
         // quadHolder must carry a CameraQuad. Its distance is copied before that component is
         // destroyed.
-        var originalFogQuad = quadHolder.GetComponent<CameraQuad>();
+        var originalQuad = quadHolder.GetComponent<CameraQuad>();
 
         var quad = quadHolder.GetOrAddComponent<PeakThingsCameraMaterialPatch.Behaviour.VideoCameraQuad>();
-        quad.distance = originalFogQuad.distance;
+        quad.distance = originalQuad.distance;
         quad.vcam = vcam;
         // Parenting to the camera of the prefab's VideoCamera means every camcorder spawned from
         // the prefab afterwards carries this overlay. A camera that already exists does not, which
@@ -485,7 +485,7 @@ public class Plugin : BaseUnityPlugin
         // prepass masks, so these quads get drawn.
         quad.gameObject.SetLayerRecursivly(26);
 
-        Object.Destroy(originalFogQuad);
+        Object.Destroy(originalQuad);
 
         return quad;
     }
@@ -639,21 +639,21 @@ public class Plugin : BaseUnityPlugin
             // unset and retries later.
             if (windChillZone is not null && windChillZone.name == "RainStorm")
             {
-                var windQuad = windChillZone.GetComponentInChildren<CameraQuad>();
-                if (windQuad is not null &&
+                var rainQuad = windChillZone.GetComponentInChildren<CameraQuad>();
+                if (rainQuad is not null &&
                     PeakThings.Instance.prefabs.TryGetValue("CamcorderItem", out var item) &&
                     item is not null &&
                     item.TryGetComponent<VideoCamera>(out var vcam) && vcam is not null)
                 {
-                    var cameraWind = Object.Instantiate(windQuad.gameObject);
-                    UpgradeCameraQuad(cameraWind, vcam);
+                    var cameraRain = Object.Instantiate(rainQuad.gameObject);
+                    UpgradeCameraQuad(cameraRain, vcam);
 
                     // In the case we have more subjects than the base view
                     // We produce a second "base" match for it. 
                     if (initialCamera != null)
                     {
-                        var dupeCameraWind = Object.Instantiate(windQuad.gameObject);
-                        UpgradeCameraQuad(dupeCameraWind, initialCamera);
+                        var dupeCameraRain = Object.Instantiate(rainQuad.gameObject);
+                        UpgradeCameraQuad(dupeCameraRain, initialCamera);
                     }
 
                     _rainStormInitialized = true;
@@ -728,16 +728,16 @@ public class Plugin : BaseUnityPlugin
         glow.RendererToLightUp = glow.transform.parent.GetComponent<Renderer>();
         glow.intensityAdjustments = CalculateIntensityAdjustments(glow.RendererToLightUp.material);
 
-        var findMeM =
+        var findMe =
             camera.transform.GetChild(3).GetChild(1).GetChild(0).GetChild(1).GetChild(0).GetChild(0).gameObject
                 .GetOrAddComponent<Behaviour.FindMeBlipsController>();
-        findMeM.RendererToLightUp = findMeM.transform.parent.GetComponent<Renderer>();
-        findMeM.lightToCheck = findMeM.GetComponent<Light>();
-        findMeM.intensityAdjustments = CalculateIntensityAdjustments(findMeM.RendererToLightUp.material);
+        findMe.RendererToLightUp = findMe.transform.parent.GetComponent<Renderer>();
+        findMe.lightToCheck = findMe.GetComponent<Light>();
+        findMe.intensityAdjustments = CalculateIntensityAdjustments(findMe.RendererToLightUp.material);
 
 
-        var UIRoot = vcamComponent.transform.GetChild(4);
-        foreach (Image graphic in UIRoot.gameObject.GetComponentsInChildren<Image>(true))
+        var uiRoot = vcamComponent.transform.GetChild(4);
+        foreach (Image graphic in uiRoot.gameObject.GetComponentsInChildren<Image>(true))
         {
             // Upgrade UI to the new UI
             Material mat = Object.Instantiate(UIMaterial);
@@ -765,7 +765,7 @@ public class Plugin : BaseUnityPlugin
             graphic.material = mat;
         }
 
-        foreach (TextMeshProUGUI graphic in UIRoot.gameObject.GetComponentsInChildren<TextMeshProUGUI>(true))
+        foreach (TextMeshProUGUI graphic in uiRoot.gameObject.GetComponentsInChildren<TextMeshProUGUI>(true))
         {
             if (graphic.color == Color.white)
             {
