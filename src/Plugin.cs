@@ -294,7 +294,6 @@ public class Plugin : BaseUnityPlugin
 
     private void ReplaceTapeMaterials(GameObject tape)
     {
-        Item itemComponent = tape.GetComponent<Item>();
         foreach (Renderer rend in tape.GetComponentsInChildren<Renderer>(true))
         {
             Material[] materials = rend.materials;
@@ -345,7 +344,7 @@ public class Plugin : BaseUnityPlugin
             if (PeakThings.Instance.prefabs.TryGetValue(pair.Key, out var item) && item is not null &&
                 item.TryGetComponent<Item>(out var itemBase) && itemBase is not null)
             {
-                PhotonCleanupHelper helper = item.GetOrAddComponent<PhotonCleanupHelper>();
+                item.GetOrAddComponent<PhotonCleanupHelper>();
                 ItemOptimizer optimizer = item.GetOrAddComponent<ItemOptimizer>();
                 optimizer.item = itemBase;
 
@@ -796,8 +795,7 @@ public class Plugin : BaseUnityPlugin
 
         var colorFormulatedIntensity = Mathf.Max(1 - colorIntensity, 0);
 
-        var effectIntensityEstimation = 1 + colorFormulatedIntensity;
-        return effectIntensityEstimation;
+        return 1 + colorFormulatedIntensity;
     }
 
     private Material LoadMaterial(PeakBundle bundle, string matName)
