@@ -416,13 +416,13 @@ public class Plugin : BaseUnityPlugin
         }
     }
 
-    private static void InitFogSphereCloner(PeakThingsCameraMaterialPatch.Behaviour.VideoCameraQuad vidq,
+    private static void InitFogSphereCloner(VideoCameraQuad vidq,
         OrbFogHandler inst)
     {
         FogSphere originalSphere = vidq.GetComponent<FogSphere>();
         FogSphere newSphere = inst.sphere;
-        PeakThingsCameraMaterialPatch.Behaviour.FogSphereCloner cloner =
-            vidq.gameObject.GetOrAddComponent<PeakThingsCameraMaterialPatch.Behaviour.FogSphereCloner>();
+        FogSphereCloner cloner =
+            vidq.gameObject.GetOrAddComponent<FogSphereCloner>();
         cloner.rend = vidq.GetComponent<Renderer>();
         cloner.toClone = newSphere;
 
@@ -431,12 +431,12 @@ public class Plugin : BaseUnityPlugin
         Object.Destroy(originalSphere);
     }
 
-    private static void UpgradeAntiFX(PeakThingsCameraMaterialPatch.Behaviour.VideoCameraQuad vidq, GUIManager inst)
+    private static void UpgradeAntiFX(VideoCameraQuad vidq, GUIManager inst)
     {
         // I gave up on finding out what sets _MainTex in AntiSVFX for the base effect and just copied it
         ScreenVFX originalAntiFX = vidq.GetComponent<ScreenVFX>();
-        PeakThingsCameraMaterialPatch.Behaviour.AntiFXCloner cloner =
-            vidq.gameObject.GetOrAddComponent<PeakThingsCameraMaterialPatch.Behaviour.AntiFXCloner>();
+        AntiFXCloner cloner =
+            vidq.gameObject.GetOrAddComponent<AntiFXCloner>();
 
         cloner.rend = originalAntiFX.renderer;
 
@@ -465,14 +465,14 @@ public class Plugin : BaseUnityPlugin
         }
     }
 
-    private static PeakThingsCameraMaterialPatch.Behaviour.VideoCameraQuad UpgradeCameraQuad(GameObject quadHolder,
+    private static VideoCameraQuad UpgradeCameraQuad(GameObject quadHolder,
         VideoCamera vcam)
     {
         // quadHolder must carry a CameraQuad. Its distance is copied before that component is
         // destroyed.
         var originalQuad = quadHolder.GetComponent<CameraQuad>();
 
-        var quad = quadHolder.GetOrAddComponent<PeakThingsCameraMaterialPatch.Behaviour.VideoCameraQuad>();
+        var quad = quadHolder.GetOrAddComponent<VideoCameraQuad>();
         quad.distance = originalQuad.distance;
         quad.vcam = vcam;
         // Parenting to the camera of the prefab's VideoCamera means every camcorder spawned from
@@ -698,7 +698,7 @@ public class Plugin : BaseUnityPlugin
         urpData.volumeTrigger = vcamComponent.m_camera.transform.parent;
 
         // This will blink the lightbulb
-        var blipper = camera.GetOrAddComponent<Behaviour.BlipperController>();
+        var blipper = camera.GetOrAddComponent<BlipperController>();
         blipper.findMeLight = vcamComponent.findMeLight;
         blipper.findCameraSounds = vcamComponent.findCameraSounds;
         blipper.bleepInterval = vcamComponent.bleepInterval;
@@ -716,20 +716,20 @@ public class Plugin : BaseUnityPlugin
 
         var glowHud =
             camera.transform.GetChild(3).GetChild(1).GetChild(4).GetChild(0).GetChild(0).GetChild(0).gameObject
-                .GetOrAddComponent<Behaviour.CameraBlipsController>();
+                .GetOrAddComponent<CameraBlipsController>();
         // The controller sits on a child object while the renderer it lights is on the parent.
         glowHud.RendererToLightUp = glowHud.transform.parent.GetComponent<Renderer>();
         glowHud.intensityAdjustments = CalculateIntensityAdjustments(glowHud.RendererToLightUp.material);
 
         var glow =
             camera.transform.GetChild(3).GetChild(1).GetChild(0).GetChild(0).GetChild(0).gameObject
-                .GetOrAddComponent<Behaviour.CameraBlipsController>();
+                .GetOrAddComponent<CameraBlipsController>();
         glow.RendererToLightUp = glow.transform.parent.GetComponent<Renderer>();
         glow.intensityAdjustments = CalculateIntensityAdjustments(glow.RendererToLightUp.material);
 
         var findMe =
             camera.transform.GetChild(3).GetChild(1).GetChild(0).GetChild(1).GetChild(0).GetChild(0).gameObject
-                .GetOrAddComponent<Behaviour.FindMeBlipsController>();
+                .GetOrAddComponent<FindMeBlipsController>();
         findMe.RendererToLightUp = findMe.transform.parent.GetComponent<Renderer>();
         findMe.lightToCheck = findMe.GetComponent<Light>();
         findMe.intensityAdjustments = CalculateIntensityAdjustments(findMe.RendererToLightUp.material);
